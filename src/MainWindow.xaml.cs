@@ -100,9 +100,9 @@ namespace FirmwareUpdate
                     }
                     else
                     {
+                        CheckVersion.cur_select_index = 1;
                         tabCtrl_main.SelectedIndex = 1;
                         LogManager.LogOut("SelectedIndex = 1");
-                        CheckVersion.cur_select_index = 1;
                         tbl_succ.Text = Internationalization.FindString("Legion.Fw_tool.successfully");
                     }
                     this.Show();
@@ -137,7 +137,7 @@ namespace FirmwareUpdate
                         ProcessingView.Top = this.Top + 28;
                         // Blocks here until ProcessingView closes itself or is closed by a result.
                         ProcessingView.ShowDialog();
-                        tabCtrl_main.SelectedIndex = CheckVersion.cur_select_index == 0 ? 2 : CheckVersion.cur_select_index;
+                        tabCtrl_main.SelectedIndex = CheckVersion.cur_select_index = CheckVersion.cur_select_index == 0 ? 2 : CheckVersion.cur_select_index;
                     })
                     );
                 });
