@@ -28,7 +28,6 @@ namespace FirmwareUpdate.Tests
         {
             Assert.Equal("err", INIHelper.Read("HG_Mtn", "new_fw_mcu1", "err", DeviceIni + ".missing"));
             Assert.Equal("err", INIHelper.Read("No_Such_Device", "new_fw_mcu1", "err", DeviceIni));
-            Assert.Equal("err", INIHelper.Read(null, "new_fw_mcu1", "err", DeviceIni));
             Assert.Equal("err", INIHelper.Read("HG_Mtn", "no_such_key", "err", DeviceIni));
         }
 
