@@ -50,8 +50,21 @@ namespace FirmwareUpdate
                 {
                     // device_module is a format string that takes device_type as {0}. For example,
                     // "tools\{0}.exe" with "X1" gives "tools\X1.exe".
-                    Process process = CreateProcessTasks(string.Format(device_module, device_type), param, true);
-                    process.Start();
+                    Process process;
+                    try
+                    {
+                        process = CreateProcessTasks(string.Format(device_module, device_type), param, true);
+                        process.Start();
+                    }
+                    catch (System.Exception)
+                    {
+                        // A tool that can't be started counts as a failed update.
+                        Update_Event(false);
+                        return;
+                    }
+                    // The redirected output is drained so that a full pipe can't stall the tool.
+                    process.BeginOutputReadLine();
+                    process.BeginErrorReadLine();
                     LogManager.LogOut("启动进程--");
                     action = true;
                     // action is set before this event is raised, so handlers already see it as
@@ -69,6 +82,7 @@ namespace FirmwareUpdate
 	                    {
 	                        Update_Event(false);
 	                    }
+                    process.Dispose();
 
                 });
                 thrUpdate.Start();

@@ -10,9 +10,13 @@ namespace FirmwareUpdate.Tests
     public class UpdateTests
     {
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void FwUpdateRunsTheToolAndReportsItsResult(bool deviceExists)
+        [InlineData("stubs/{0}.sh", true, true)]
+        [InlineData("stubs/{0}.sh", false, false)]
+        // The tool's output must not fill the pipe and stall it.
+        [InlineData("LoudTool.sh", true, true)]
+        // A tool that can't be started reports failure and shows no progress dialog.
+        [InlineData("missing/{0}.sh", true, false)]
+        public void FwUpdateRunsTheToolAndReportsItsResult(string tool, bool deviceExists, bool expected)
         {
             string device = Path.GetTempFileName();
             if (!deviceExists)
@@ -22,7 +26,7 @@ namespace FirmwareUpdate.Tests
             CheckVersion.device_type = "HG_Mtn";
             CheckVersion.device_path = device;
             CheckVersion.extra = "wired";
-            CheckVersion.device_module = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubs", "{0}.sh");
+            CheckVersion.device_module = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, tool);
             bool? actionWhenShown = null;
             bool? result = null;
             ManualResetEventSlim done = new ManualResetEventSlim();
@@ -35,8 +39,8 @@ namespace FirmwareUpdate.Tests
 
             Assert.True(chk.Fw_Update(param));
             Assert.True(done.Wait(20000));
-            Assert.True(actionWhenShown);
-            Assert.Equal(deviceExists, result);
+            Assert.Equal(File.Exists(string.Format(CheckVersion.device_module, CheckVersion.device_type)) ? true : (bool?)null, actionWhenShown);
+            Assert.Equal(expected, result);
             File.Delete(device);
         }
 
