@@ -45,5 +45,8 @@ namespace FirmwareUpdate
 
         [DllImport("kernel32.dll", SetLastError = true)]
         public static extern bool CancelIo(SafeFileHandle hFile);
+
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
     }
 }

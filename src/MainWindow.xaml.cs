@@ -380,13 +380,13 @@ namespace FirmwareUpdate
             pBuffer_Read = Marshal.AllocHGlobal(tmp.Length);
             ptrReadOverlapped_Read = Marshal.AllocHGlobal(Marshal.SizeOf(ReadOverlapped));
             Marshal.StructureToPtr(ReadOverlapped, ptrReadOverlapped_Read, false);
-            // Ends only after a matching reply or an exception. Each timeout cancels the read, and
-            // the next pass issues a new one.
+            // Ends after a matching reply, an exception or a handle that didn't open. Each timeout
+            // cancels the read, and the next pass issues a new one.
             while (isWhileRead)
             {
                 try
                 {
-                    if ((readHandle != null || !readHandle.IsInvalid))
+                    if ((readHandle != null && !readHandle.IsInvalid))
                     {
                         FileIO.ReadFile(readHandle, pBuffer_Read, tmp.Length, ref ret_ReadOverlapped_Read, ptrReadOverlapped_Read);
                         // Waits at most 200 ms per read.
@@ -403,9 +403,9 @@ namespace FirmwareUpdate
 
                                 Monitor.Enter(this);
                                 string tmpstr = ByteArryToHexString(tmp);
-                                // Reports whose hex text lacks "19" are dropped, and the loop
+                                // Reports that hold no 0x19 byte are dropped, and the loop
                                 // reads again.
-                                if (tmpstr.Contains("19"))
+                                if (tmp.Contains((byte)0x19))
                                 {
                                     // Offset 8 in the hex text is byte 4. Example: 0x23 there
                                     // gives "000023", then "0023", shown as "V0023".
@@ -441,6 +441,10 @@ namespace FirmwareUpdate
                                 break;
                         }
                     }
+                    else
+                    {
+                        isWhileRead = false;
+                    }
                 }
                 catch (Exception ex)
                 {
@@ -449,6 +453,9 @@ namespace FirmwareUpdate
                 }
             }
 
+            FileIO.CloseHandle(eventObject_Read);
+            Marshal.FreeHGlobal(pBuffer_Read);
+            Marshal.FreeHGlobal(ptrReadOverlapped_Read);
         }
 
         /// <summary>
