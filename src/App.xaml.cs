@@ -18,7 +18,7 @@ namespace FirmwareUpdate
                 {
                     string[] array = e.Args[i].Replace("--", "").Split('=');
                     string temp = array[0];
-                    string value = array[1];
+                    string value = array.Length > 1 ? array[1] : null;
                     switch (temp)
                     {
                         case "device":
