@@ -30,20 +30,22 @@ namespace dorriRio
                 ThreadPool.QueueUserWorkItem(
                     delegate
                     {
-                        Stream stream0 = webResponse.GetResponseStream();
-                        Stream stream1 = new FileStream(EnviPath + localpath, FileMode.Create);
-                        byte[] buffer = new byte[1024];
-                        Int64 currentBytes = 0;
-                        int i0 = stream0.Read(buffer, 0, buffer.Length);
-                        while (i0 > 0)
+                        using (Stream stream0 = webResponse.GetResponseStream())
+                        using (Stream stream1 = new FileStream(EnviPath + localpath, FileMode.Create))
                         {
-                            stream1.Write(buffer, 0, i0);
-                            currentBytes = currentBytes + i0;
-                            this.BarUpdate_Event((UInt64)currentBytes);
-                            i0 = stream0.Read(buffer, 0, buffer.Length);
+                            byte[] buffer = new byte[1024];
+                            Int64 currentBytes = 0;
+                            int i0 = stream0.Read(buffer, 0, buffer.Length);
+                            while (i0 > 0)
+                            {
+                                stream1.Write(buffer, 0, i0);
+                                currentBytes = currentBytes + i0;
+                                this.BarUpdate_Event((UInt64)currentBytes);
+                                i0 = stream0.Read(buffer, 0, buffer.Length);
+                            }
+                            stream0.Close();
+                            stream1.Close();
                         }
-                        stream0.Close();
-                        stream1.Close();
                     });
             }
             catch (Exception)
