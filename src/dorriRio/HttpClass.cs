@@ -43,8 +43,6 @@ namespace dorriRio
                                 this.BarUpdate_Event((UInt64)currentBytes);
                                 i0 = stream0.Read(buffer, 0, buffer.Length);
                             }
-                            stream0.Close();
-                            stream1.Close();
                         }
                     });
             }
