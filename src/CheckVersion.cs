@@ -101,7 +101,7 @@ namespace FirmwareUpdate
         /// UseShellExecute must stay false for the stream redirection to work. Passing true as the
         /// third argument hides the console window.
         /// </summary>
-        public Process CreateProcessTasks(string exe_path, string str_arguments, bool b_create_win = false)
+        public Process CreateProcessTasks(string exe_path, string str_arguments, bool b_create_no_win = false)
         {
             var process = new Process()
             {
@@ -116,7 +116,7 @@ namespace FirmwareUpdate
                     RedirectStandardOutput = true,
                     RedirectStandardError = true,
 
-                    CreateNoWindow = b_create_win
+                    CreateNoWindow = b_create_no_win
                 }
             };
 
