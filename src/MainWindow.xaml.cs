@@ -25,12 +25,12 @@ namespace FirmwareUpdate
         {
             InitializeComponent();
             Lan.init();
-            strTitel = CheckVersion.device_type;
-            strTitel = "Basecamp 65 Performance";
+            strTitle = CheckVersion.device_type;
+            strTitle = "Basecamp 65 Performance";
             string tmp = AppDomain.CurrentDomain.BaseDirectory + "\\Files\\DeviceUpdate.ini";
             tbl_NewFW_MCU1.Text = INIHelper.Read(CheckVersion.device_type, "new_fw_mcu1", "err", tmp);
             tbl_NewFW_MCU2.Text = INIHelper.Read(CheckVersion.device_type, "new_fw_mcu2", "err", tmp);
-            tbl_title.Text = string.Format(Internationalization.FindString("Legion.Fw_tool.title"), strTitel);
+            tbl_title.Text = string.Format(Internationalization.FindString("Legion.Fw_tool.title"), strTitle);
             tbl_succ.Text = Internationalization.FindString("Legion.Fw_tool.successfully");
             succ_pair.Text = Internationalization.FindString("Legion.Fw_tool.Pair");
             succ_exit.Text = Internationalization.FindString("Legion.Fw_tool.Exit");
@@ -45,7 +45,7 @@ namespace FirmwareUpdate
             string sMsg = "";
             sMsg = Internationalization.FindString("Legion.Fw_tool.warning");
             tbl_second.Text = sMsg;
-            GetCurrVersion_Thread();
+            GetCurrVersion();
         }
 
         MyHid MyHid = new MyHid();
@@ -66,7 +66,7 @@ namespace FirmwareUpdate
         [DllImport("kernel32")]
         private static extern long WritePrivateProfileString(string section, string key, string val, string filePath);
         #endregion
-        string strTitel = "";
+        string strTitle = "";
 
         //检查Fw返回
         private void Chk_Update_Event(bool action_flag)
@@ -96,7 +96,7 @@ namespace FirmwareUpdate
                     else if (CheckVersion.extra == "wiredonly")
                     {
                         Thread.Sleep(1000);
-                        GetCurrVersion_Thread();
+                        GetCurrVersion();
                     }
                     else
                     {
@@ -265,7 +265,7 @@ namespace FirmwareUpdate
             });
             newThread.Start();
         }
-        private void GetCurrVersion_Thread()
+        private void GetCurrVersion()
         {
             // Cleared first so a missing device leaves the fields empty instead of showing the
             // last versions.
@@ -402,7 +402,7 @@ namespace FirmwareUpdate
                                 Marshal.Copy(pBuffer_Read, tmp, 0, ret_ReadOverlapped_Read);
 
                                 Monitor.Enter(this);
-                                string tmpstr = ByteArryToHexString(tmp);
+                                string tmpstr = ByteArrayToHexString(tmp);
                                 // Reports that hold no 0x19 byte are dropped, and the loop
                                 // reads again.
                                 if (tmp.Contains((byte)0x19))
@@ -462,7 +462,7 @@ namespace FirmwareUpdate
         /// Two uppercase hex digits per byte with no separator, so byte n starts at offset 2n.
         /// Example: {0x00,0x19,0xAB} gives "0019AB".
         /// </summary>
-        private String ByteArryToHexString(Byte[] data)
+        private String ByteArrayToHexString(Byte[] data)
         {
             StringBuilder sb = new StringBuilder(data.Length * 3);
             foreach (byte b in data)
@@ -493,7 +493,7 @@ namespace FirmwareUpdate
                             {
                                 // Sleeps on the UI thread before rescanning.
                                 Thread.Sleep(100);
-                                GetCurrVersion_Thread();
+                                GetCurrVersion();
                             }
                             break;
                         }
