@@ -30,18 +30,18 @@ namespace dorriRio
                 ThreadPool.QueueUserWorkItem(
                     delegate
                     {
-                        using (Stream stream0 = webResponse.GetResponseStream())
-                        using (Stream stream1 = new FileStream(EnviPath + localpath, FileMode.Create))
+                        using (Stream responseStream = webResponse.GetResponseStream())
+                        using (Stream fileStream = new FileStream(EnviPath + localpath, FileMode.Create))
                         {
                             byte[] buffer = new byte[1024];
                             Int64 currentBytes = 0;
-                            int i0 = stream0.Read(buffer, 0, buffer.Length);
-                            while (i0 > 0)
+                            int count = responseStream.Read(buffer, 0, buffer.Length);
+                            while (count > 0)
                             {
-                                stream1.Write(buffer, 0, i0);
-                                currentBytes = currentBytes + i0;
+                                fileStream.Write(buffer, 0, count);
+                                currentBytes = currentBytes + count;
                                 this.BarUpdate_Event((UInt64)currentBytes);
-                                i0 = stream0.Read(buffer, 0, buffer.Length);
+                                count = responseStream.Read(buffer, 0, buffer.Length);
                             }
                         }
                     });
