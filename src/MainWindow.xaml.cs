@@ -42,8 +42,7 @@ namespace FirmwareUpdate
             tbl_succ_note.Text = "";
             btn_match.Visibility = Visibility.Hidden;
             CheckVersion.device_module = INIHelper.Read(CheckVersion.device_type, "device_module", "err", AppDomain.CurrentDomain.BaseDirectory + "\\Files\\DeviceUpdate.ini");
-            string sMsg = "";
-            sMsg = Internationalization.FindString("Legion.Fw_tool.warning");
+            string sMsg = Internationalization.FindString("Legion.Fw_tool.warning");
             tbl_second.Text = sMsg;
             GetCurrVersion();
         }
@@ -361,7 +360,6 @@ namespace FirmwareUpdate
         private void ReadData(object mobject)
         {
             NativeOverlapped ReadOverlapped = new NativeOverlapped();
-            ReadOverlapped = new NativeOverlapped();
             IntPtr eventObject_Read = IntPtr.Zero;
             IntPtr pBuffer_Read = IntPtr.Zero;
             IntPtr ptrReadOverlapped_Read = IntPtr.Zero;

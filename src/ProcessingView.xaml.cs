@@ -16,8 +16,7 @@ namespace FirmwareUpdate
         {
             InitializeComponent();
             tbl_frist.Text = string.Format(Internationalization.FindString("Legion.Fw_tool.sec"), Lan.ID_LOADSECOND);
-            string sMsg = "";
-            sMsg = Internationalization.FindString("Legion.Fw_tool.warning");
+            string sMsg = Internationalization.FindString("Legion.Fw_tool.warning");
             tbl_second.FontSize = 14;
             tbl_second.Text = sMsg;
             LogManager.LogOut("ProcessingView() 初始化");
