@@ -444,7 +444,7 @@ namespace FirmwareUpdate
                         isWhileRead = false;
                     }
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // Any failure, including use of a closed handle, stops the loop for good.
                     isWhileRead = false;
