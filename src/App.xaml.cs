@@ -17,9 +17,9 @@ namespace FirmwareUpdate
                 for (int i = 0; i < e.Args.Length; i++)
                 {
                     string[] array = e.Args[i].Replace("--", "").Split('=');
-                    string temp = array[0];
+                    string key = array[0];
                     string value = array.Length > 1 ? array[1] : null;
-                    switch (temp)
+                    switch (key)
                     {
                         case "device":
                             CheckVersion.device_type = value;
