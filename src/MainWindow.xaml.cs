@@ -400,11 +400,11 @@ namespace FirmwareUpdate
                                 Marshal.Copy(pBuffer_Read, tmp, 0, ret_ReadOverlapped_Read);
 
                                 Monitor.Enter(this);
-                                string tmpstr = ByteArrayToHexString(tmp);
                                 // Reports that hold no 0x19 byte are dropped, and the loop
                                 // reads again.
                                 if (tmp.Contains((byte)0x19))
                                 {
+                                    string tmpstr = ByteArrayToHexString(tmp);
                                     // Offset 8 in the hex text is byte 4. Example: 0x23 there
                                     // gives "000023", then "0023", shown as "V0023".
                                     string str_val = tmpstr.Substring(8, 2);//MCU Fw
